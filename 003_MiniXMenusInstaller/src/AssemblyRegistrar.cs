@@ -1,58 +1,49 @@
 using System;
-using System.Runtime.InteropServices;
+using System.IO;
 using System.Reflection;
-
 namespace MiniXMenusInstaller
 {
-  [Serializable]
-  public class AssemblyRegistrar : MarshalByRefObject
-  {
-    /// <summary>
-    /// Registers xmenusPath first, then dllPath; if the first fails the second is never attempted.
-    /// Returns null on success, otherwise the exception message.
-    /// </summary>
-    public string Register(string xmenusPath, string dllPath)
-    {
-      string errorMessage = null;
-      try
-      {
-        RegistrationServices regAsm = new RegistrationServices();
-
-        Assembly currentAssembly = System.Reflection.Assembly.LoadFile(xmenusPath);
-        // SetCodeBase records the file's location in the registry, so COM clients can load it from
-        // that path.
-        regAsm.RegisterAssembly(currentAssembly, AssemblyRegistrationFlags.SetCodeBase);
-
-        currentAssembly = System.Reflection.Assembly.LoadFile(dllPath);
-        regAsm.RegisterAssembly(currentAssembly, AssemblyRegistrationFlags.SetCodeBase);
-      }
-      catch (Exception ea)
-      {
-        errorMessage = ea.Message;
-      }
-      return errorMessage;
-
-    }
-
-    public string Unregister(string xmenusPath, string dllPath)
-    {
-      string errorMessage = null;
-      try
-      {
-        RegistrationServices regAsm = new RegistrationServices();
-
-        Assembly currentAssembly = System.Reflection.Assembly.LoadFile(xmenusPath);
-        // A failure here leaves dllPath registered, since its step is skipped.
-        regAsm.UnregisterAssembly(currentAssembly);
-
-        currentAssembly = System.Reflection.Assembly.LoadFile(dllPath);
-        regAsm.UnregisterAssembly(currentAssembly);
-      }
-      catch (Exception ea)
-      {
-        errorMessage = ea.Message;
-      }
-      return errorMessage;
-    }
-  }
+	/// <summary>
+	/// Derives from MarshalByRefObject so the caller gets a proxy and these calls run inside the
+	/// "Registrar" domain. That domain is unloaded after each call, which releases the libraries
+	/// loaded here.
+	/// </summary>
+	public class AssemblyRegistrar : MarshalByRefObject
+	{
+		public string Register(string dllPath, string explorerDllPath)
+		{
+			string result = null;
+			try
+			{
+				Assembly assembly = ModLoad.Assembly(dllPath);
+				string filename = explorerDllPath;
+				result = ModLoad.RegisterShellMenuAssembly(assembly, filename);
+				String name = assembly.GetName().ToString();
+				string folder = Path.GetDirectoryName(dllPath);
+				ModLoad.RestartExplorer(name, folder);
+			}
+			catch (System.Exception ex)
+			{
+				// Any exception is returned as its message rather than thrown across the domain
+				// boundary.
+				result = ex.Message;
+			}
+			return result;
+		}
+		public string Unregister(string dllPath, string explorerDllPath)
+		{
+			string result = null;
+			try
+			{
+				Assembly assembly = ModLoad.Assembly(dllPath);
+				string filename = explorerDllPath;
+				result = ModLoad.UnregisterShellMenuAssembly(assembly, filename);
+			}
+			catch (System.Exception ex)
+			{
+				result = ex.Message;
+			}
+			return result;
+		}
+	}
 }

@@ -216,7 +216,7 @@ namespace MiniXMenusInstaller
 		}
 		private static void RestartExplorer()
 		{
-			LorveNor.UI.Explorer.MtExplorer.Restart();
+			MiniTools.UI.Explorer.MtExplorer.Restart();
 			if (Form1.ShowUI)
 			{
 				System.Windows.Forms.MessageBox.Show("Windows Explorer is being restarted.\nThis may take a few seconds or minutes...\n\nOnce Explorer has been restarted,\nyour custom Explorer menu items should be removed.    ", "Restarting Explorer");
