@@ -118,12 +118,13 @@ namespace htp3.util
 				return path;
 
 			// Strips the separators left after cutting off the root. With root C:\a and path
-			// C:\a\b\c.txt, "\b\c.txt" becomes "b\c.txt". Only backslashes are stripped.
+			// C:\a\b\c.txt, "\b\c.txt" becomes "b\c.txt"; with root /a and path /a/b/c.txt,
+			// "/b/c.txt" becomes "b/c.txt".
 			string relativeFile = pathFull.Substring(rootFull.Length);
 			int numSlashesBeforeStart = 0;
 			for (int i = 0; i < relativeFile.Length; i++)
 			{
-				if (relativeFile[i] == '\\')
+				if (relativeFile[i] == '\\' || relativeFile[i] == Path.DirectorySeparatorChar)
 					numSlashesBeforeStart = i + 1;
 				else
 					break;
