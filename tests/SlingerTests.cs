@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using htp3.model;
 using htp3.scheduler;
+using htp3.util;
 using Microsoft.Win32;
 using slinger;
 using slinger.Controller;
+using slinger.Utilities;
 using slinger.View;
 using Xunit;
 
@@ -105,7 +111,7 @@ namespace Tests
             status.UpdateAll();
             Assert.Equal("100%", list.Items[0].SubItems[2].Text);
             Control<Button>(status, "RemoveButton").PerformClick();
-            Assert.Equal(0, list.Items.Count);
+            Assert.Empty(list.Items);
             Assert.Empty(Directory.GetFiles(jobsFolder));
             status.Close();
         }
@@ -161,6 +167,48 @@ namespace Tests
             Assert.Equal("9123", Control<TextBox>(settings, "IncomingPortTextBox").Text);
             Assert.Equal(9123, Global.IncomingPort);
             Assert.False(settings.Visible);
+        }
+
+        [Fact]
+        public void ACollectionDownloadsFromAHostingPeer()
+        {
+            var host = NewController();
+            string[] paths = MakeFiles();
+            Job hosted = Job.CreateFromPaths(paths, host, new StatusForm(host));
+            Programs.WaitFor(() => hosted.State == Job.JobState.Hosting);
+            var web = new WebClient();
+            string page = web.DownloadString(UrlGenerator.GetAdminUrl(hosted.RegistrationId, hosted.CollectionId));
+            string htp3File = Path.Combine(Programs.TempFolder(), "collection.htp3");
+            web.DownloadFile(new Uri(new Uri(Programs.DirectoryUrl), Regex.Match(page, "href=\"([^\"]+)\"").Groups[1].Value), htp3File);
+
+            var peer = NewController();
+            Job downloaded = Job.CreateFromHtp3File(htp3File, peer, new StatusForm(peer));
+            Programs.WaitFor(() => downloaded.State == Job.JobState.Hosting);
+            Assert.Equal(100, downloaded.Progress);
+            string source = Path.GetDirectoryName(paths[0]), target = Path.Combine(Global.CompleteDownloadPath, hosted.Name);
+            foreach (string file in new[] { "A.txt", "folder/big.bin", "folder/pic.png" })
+                Assert.Equal(File.ReadAllBytes(Path.Combine(source, file)), File.ReadAllBytes(Path.Combine(target, file)));
+            // The host has sent the collection once, its share ratio.
+            Programs.WaitFor(() => hosted.IsFinished, 10);
+            Assert.Equal(Job.JobState.Stopped, hosted.State);
+        }
+
+        [Fact]
+        public void ACollectionNamedOutsideTheDownloadFolderIsRefused()
+        {
+            var collection = new Collection { Name = "../x", Id = new byte[] { 1 }, Directories = new[] { Programs.DirectoryUrl } };
+            collection.Files = new[] { "a", "b" }.Select(name => new htp3.model.File
+            {
+                Path = name, Block = new Block { Id = new byte[32], Length = 1 }
+            }).ToArray();
+            string htp3File = Path.Combine(Programs.TempFolder(), "x.htp3");
+            File.WriteAllBytes(htp3File, Serializer.SerializeObject(collection));
+
+            var controller = NewController();
+            Job job = Job.CreateFromHtp3File(htp3File, controller, new StatusForm(controller));
+            Programs.WaitFor(() => job.State == Job.JobState.Error);
+            Assert.Equal("Invalid collection name", job.Message);
+            Assert.False(Directory.Exists(Path.Combine(Global.CompleteDownloadPath, "..", "x")));
         }
     }
 }
