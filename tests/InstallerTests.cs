@@ -1,4 +1,7 @@
+using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using MiniXMenusInstaller;
 using Xunit;
@@ -50,6 +53,40 @@ namespace Tests
             var registrar = new AssemblyRegistrar();
             Assert.NotNull(registrar.Register(Programs.InBin("MiniXMenus.dll"), Path.Combine(folder, "missing.dll")));
             Assert.NotNull(registrar.Unregister(Path.Combine(folder, "MiniXMenus.dll"), dll));
+        }
+
+        [Fact]
+        public void TheWindowKeepsItsBoundsAndDllPath()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+            MethodInfo readSettings = typeof(Form1).GetMethod("ReadSettings", flags);
+            PropertyInfo dllPath = typeof(Form1).GetProperty("DllPath", flags);
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Programs.TempFolder());
+            try
+            {
+                var form = new Form1();
+                readSettings.Invoke(form, null);
+                form.Show();
+                form.Controls["TextBox_DLL"].Text = "/menus/Menu.dll";
+                form.Bounds = new Rectangle(10, 20, 600, 250);
+                form.Close();
+                Assert.True(File.Exists("MiniXMenusInstallerSettings.xml"));
+
+                dllPath.SetValue(null, null);
+                var restored = new Form1();
+                readSettings.Invoke(restored, null);
+                restored.Show();
+                Assert.Equal("/menus/Menu.dll", restored.Controls["TextBox_DLL"].Text);
+                Assert.Equal(new Point(10, 20), restored.Location);
+                Assert.Equal(250, restored.Height);
+                restored.Close();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+                dllPath.SetValue(null, null);
+            }
         }
     }
 }
