@@ -117,6 +117,24 @@ namespace Tests
         }
 
         [Fact]
+        public void SiblingFoldersAreSlungFromTheirParentFolder()
+        {
+            string folder = Programs.TempFolder();
+            string[] paths = { Path.Combine(folder, "abc"), Path.Combine(folder, "abcd") };
+            foreach (string path in paths)
+            {
+                Directory.CreateDirectory(path);
+                File.WriteAllText(Path.Combine(path, "f.txt"), path);
+            }
+            var controller = NewController();
+            Job job = Job.CreateFromPaths(paths, controller, new StatusForm(controller));
+            Programs.WaitFor(() => job.State == Job.JobState.Hosting);
+            Assert.Equal(Path.GetFileName(folder), job.Name);
+            string inSibling = Path.Combine(paths[1], "f.txt");
+            Assert.Equal(inSibling, FileUtility.GetRelativePath(paths[0], inSibling));
+        }
+
+        [Fact]
         public void NothingToSlingIsRefused()
         {
             var controller = NewController();

@@ -113,8 +113,10 @@ namespace htp3.util
 			string rootFull = Path.GetFullPath(root);
 			string pathFull = Path.GetFullPath(path);
 
-			// A path outside the root comes back as it was given, not in its full form.
-			if(!pathFull.StartsWith(rootFull))
+			// A path outside the root comes back as it was given, not in its full form. Both are
+			// compared with a separator at the end, so root /a/abc does not hold /a/abcd/f.
+			char separator = Path.DirectorySeparatorChar;
+			if(!(pathFull + separator).StartsWith(rootFull.TrimEnd(separator) + separator))
 				return path;
 
 			// Strips the separators left after cutting off the root. With root C:\a and path
@@ -163,6 +165,12 @@ namespace htp3.util
 					index = i + 1;
 				else
 					break;
+
+			// The shared part ends at a whole folder name, without its separator: /a/abc and
+			// /a/abcd share /a, not /a/abc. A root such as / or C:\ is kept whole.
+			char separator = Path.DirectorySeparatorChar;
+			if (index > 0 && !((index == dirAFull.Length || dirAFull[index] == separator) && (index == dirBFull.Length || dirBFull[index] == separator)))
+				index = Math.Max(dirAFull.LastIndexOf(separator, index - 1), Path.GetPathRoot(dirAFull).Length);
 
 			return dirAFull.Substring(0, index);
 		}
