@@ -4,6 +4,7 @@ using System.IO;
 using File = System.IO.File;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using htp3.model;
@@ -132,6 +133,41 @@ namespace Tests
             Assert.Equal(Path.GetFileName(folder), job.Name);
             string inSibling = Path.Combine(paths[1], "f.txt");
             Assert.Equal(inSibling, FileUtility.GetRelativePath(paths[0], inSibling));
+        }
+
+        [Fact]
+        public void SlingerKeepsRunningWhenPeersResetTheirConnections()
+        {
+            int port = Global.IncomingPort = Programs.FreePort(), resets = 0;
+            using (var slinger = Programs.Start("slinger.exe", ""))
+                try
+                {
+                    Programs.WaitFor(() =>
+                    {
+                        Assert.False(slinger.HasExited);
+                        var reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        try
+                        {
+                            reset.Connect(IPAddress.Loopback, port);
+                            reset.LingerState = new LingerOption(true, 0);
+                            return ++resets == 10;
+                        }
+                        catch (SocketException)
+                        {
+                            return false;
+                        }
+                        finally
+                        {
+                            reset.Close();
+                        }
+                    });
+                    System.Threading.Thread.Sleep(1000);
+                    Assert.False(slinger.HasExited);
+                }
+                finally
+                {
+                    if (!slinger.HasExited) slinger.Kill();
+                }
         }
 
         [Fact]

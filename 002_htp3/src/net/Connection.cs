@@ -20,10 +20,22 @@ namespace htp3.net
 			this.requestHandler = requestHandler;
 		}
 
-		//! the address of the peer at the other end
+		//! the address of the peer at the other end, or "" once the peer has reset the connection
 		public string RemoteIP
 		{
-			get { return ((IPEndPoint)socket.RemoteEndPoint).Address.ToString(); }
+			get
+			{
+				// Mono asks the socket each time, and after a reset it throws or gives null.
+				try
+				{
+					IPEndPoint remote = (IPEndPoint)socket.RemoteEndPoint;
+					return remote == null ? "" : remote.Address.ToString();
+				}
+				catch (SocketException)
+				{
+					return "";
+				}
+			}
 		}
 
 		//! reads the request line, the headers and a Content-Length body, and answers them

@@ -109,7 +109,8 @@ namespace htp3.net
 		private void OnSocketAccept(object acceptedSocket)
 		{
 			// Each accepted socket serves exactly one request. The finally block shuts it down and
-			// closes it even when processing throws.
+			// closes it even when processing throws; a socket the client has already reset cannot
+			// be shut down, and is closed all the same.
 			Socket socket = (Socket)acceptedSocket;
 			Connection connection = new Connection(this, socket, this.requestHandler);
 			Debug.WriteLine(String.Format("Server: OnSocketAccept() from {0}", connection.RemoteIP));
@@ -123,7 +124,13 @@ namespace htp3.net
 			}
 			finally
 			{
-				socket.Shutdown(SocketShutdown.Both);
+				try
+				{
+					socket.Shutdown(SocketShutdown.Both);
+				}
+				catch
+				{
+				}
 				socket.Close();
 			}
 		}
