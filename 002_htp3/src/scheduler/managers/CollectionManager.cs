@@ -14,8 +14,9 @@ namespace htp3.scheduler.managers
 		//! returns the configured Collections
 		public SchedulerCollection[] Collections
 		{
-			// Returns a copy, so callers can iterate it while collections are added or removed.
-			get { return collections.ToArray(); }
+			// Returns a copy taken under the lock, so callers can iterate it while collections are
+			// added or removed.
+			get { lock(collections) return collections.ToArray(); }
 		}
 		
 		//! adds a collection for offers to
@@ -57,7 +58,7 @@ namespace htp3.scheduler.managers
 		/// </summary>
 		public SchedulerCollection GetCollection(byte[] collectionId)
 		{
-			foreach (SchedulerCollection collection in collections.ToArray())
+			foreach (SchedulerCollection collection in Collections)
 				if (ArrayUtility.Compare<byte>(collection.Id, collectionId))
 					return collection;
 			return null;
@@ -65,7 +66,7 @@ namespace htp3.scheduler.managers
 
 		public bool ContainsCollection(byte[] collectionId)
 		{
-			foreach (SchedulerCollection collection in collections.ToArray())
+			foreach (SchedulerCollection collection in Collections)
 				if (ArrayUtility.Compare<byte>(collection.Id, collectionId))
 					return true;
 			return false;
