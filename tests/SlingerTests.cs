@@ -79,6 +79,11 @@ namespace Tests
             return (T)form.Controls.Find(name, true).Single();
         }
 
+        static IEnumerable<Button> Buttons(Control parent)
+        {
+            return parent.Controls.OfType<Button>().Concat(parent.Controls.Cast<Control>().SelectMany(Buttons));
+        }
+
         [Fact]
         public void SlingingPreparesRegistersUploadsThenHosts()
         {
@@ -215,6 +220,26 @@ namespace Tests
             Assert.Equal(1f, Global.ShareRatio);
             Assert.False(Global.SuppressDownloadPageLaunch);
             Assert.False(apply.Enabled);
+
+            // A folder picked earlier does not come back over a typed one when the chooser is cancelled.
+            var chooser = (FolderBrowserDialog)typeof(SettingsForm).GetField("ChooseFolderDialog",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(settings);
+            chooser.SelectedPath = Path.GetTempPath();
+            var folder = Control<TextBox>(settings, "CompleteDownloadTextBox");
+            folder.Text = Programs.TempFolder();
+            var cancel = new Timer { Interval = 500 };
+            cancel.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    if (form.Modal)
+                        Buttons(form).Single(button => button.Text == "Cancel").PerformClick();
+            };
+            cancel.Start();
+            string typed = folder.Text;
+            Control<TabControl>(settings, "TabControl").SelectedTab = Control<TabPage>(settings, "ReceivingTab");
+            Control<Button>(settings, "ChooseCompleteFolderButton").PerformClick();
+            cancel.Stop();
+            Assert.Equal(typed, folder.Text);
 
             Control<TextBox>(settings, "IncomingPortTextBox").Text = "1";
             Control<Button>(settings, "CancelButton").PerformClick();

@@ -316,21 +316,21 @@ namespace slinger.View
 
         private void ApplyButton_Click(object sender, EventArgs e)
         {
-            // If the port text does not parse, the previous port is kept and the other settings
-            // are still saved.
+            // If the port text does not parse, the previous port is kept and shown again, and the
+            // other settings are still saved.
             try
             {
                Global.IncomingPort = int.Parse(IncomingPortTextBox.Text);
             }
-            catch { }
+            catch { IncomingPortTextBox.Text = Global.IncomingPort.ToString(); }
             Global.SuppressDownloadPageLaunch = !SuppressDownloadPageCheckbox.Checked;
             try
             {
                 // float.Parse uses the current culture. If the text does not parse, the previous
-                // ratio is kept.
+                // ratio is kept and shown again.
                 Global.ShareRatio = float.Parse(ShareRatioTextBox.Text);
             }
-            catch { }
+            catch { ShareRatioTextBox.Text = Global.ShareRatio.ToString(); }
             Global.ShowAppMinimizedBalloon = ShowAppMinimizedBalloonCheckBox.Checked;
             Global.CompleteDownloadPath = CompleteDownloadTextBox.Text;
             isChanged = false;
@@ -342,11 +342,11 @@ namespace slinger.View
 
         private void ChooseCompleteFolderButton_Click(object sender, EventArgs e)
         {
-            ChooseFolderDialog.ShowDialog();
+            DialogResult result = ChooseFolderDialog.ShowDialog();
             string path = ChooseFolderDialog.SelectedPath;
-            // An empty selection, for example after the dialog is cancelled, keeps the current
-            // folder.
-            if (path!= "" ) CompleteDownloadTextBox.Text = path;
+            // A cancelled dialog, which still holds the folder picked before, or an empty
+            // selection keeps the current folder.
+            if (result == DialogResult.OK && path!= "" ) CompleteDownloadTextBox.Text = path;
             UpdateSettings();
         }
 
