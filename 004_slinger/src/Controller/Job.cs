@@ -413,6 +413,8 @@ namespace slinger.Controller
                 if (block.IsUploaded)
                     completedBytes += block.Length;
             }
+            // Files that are all empty report 0 rather than dividing by zero.
+            if (totalBytes == 0) return 0;
             return (100.0*completedBytes/totalBytes);
         }
 
