@@ -311,14 +311,22 @@ namespace MiniXMenusInstaller
 					if (File.Exists(path))
 					{
 						System.AppDomain appDomain = System.AppDomain.CreateDomain("Registrar");
-						string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
-						// Loads the type by the executable's file name, which assumes that name
-						// matches the assembly name.
-						AssemblyRegistrar assemblyRegistrar = (AssemblyRegistrar)appDomain.CreateInstanceAndUnwrap(fileNameWithoutExtension, "MiniXMenusInstaller.AssemblyRegistrar");
-						// The first argument is MiniXMenus.dll from the same folder, and the
-						// second is the custom DLL.
-						text = assemblyRegistrar.Register(path, dllPath);
-						System.AppDomain.Unload(appDomain);
+						// The domain is unloaded even when the registrar cannot be created or throws,
+						// so the libraries loaded in it are released.
+						try
+						{
+							string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
+							// Loads the type by the executable's file name, which assumes that name
+							// matches the assembly name.
+							AssemblyRegistrar assemblyRegistrar = (AssemblyRegistrar)appDomain.CreateInstanceAndUnwrap(fileNameWithoutExtension, "MiniXMenusInstaller.AssemblyRegistrar");
+							// The first argument is MiniXMenus.dll from the same folder, and the
+							// second is the custom DLL.
+							text = assemblyRegistrar.Register(path, dllPath);
+						}
+						finally
+						{
+							System.AppDomain.Unload(appDomain);
+						}
 					}
 					else
 					{
@@ -434,10 +442,16 @@ namespace MiniXMenusInstaller
 					if (File.Exists(path))
 					{
 						System.AppDomain appDomain = System.AppDomain.CreateDomain("Registrar");
-						string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
-						AssemblyRegistrar assemblyRegistrar = (AssemblyRegistrar)appDomain.CreateInstanceAndUnwrap(fileNameWithoutExtension, "MiniXMenusInstaller.AssemblyRegistrar");
-						text = assemblyRegistrar.Unregister(path, dllPath);
-						System.AppDomain.Unload(appDomain);
+						try
+						{
+							string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
+							AssemblyRegistrar assemblyRegistrar = (AssemblyRegistrar)appDomain.CreateInstanceAndUnwrap(fileNameWithoutExtension, "MiniXMenusInstaller.AssemblyRegistrar");
+							text = assemblyRegistrar.Unregister(path, dllPath);
+						}
+						finally
+						{
+							System.AppDomain.Unload(appDomain);
+						}
 					}
 					else
 					{
