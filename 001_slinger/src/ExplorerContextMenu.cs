@@ -41,7 +41,9 @@ namespace slinger
             MtExplorerMenuItem item = new MtExplorerMenuItem("Sling Selected Items", HandleClick);
             item.HelpText = "Sling the selected items using Priterix";
             string priterixPath = Path.Combine(SlingerInstallationPath, "priterix.ico");
-            item.Image = new System.Drawing.Icon(priterixPath).ToBitmap();
+            // The bitmap is a copy, so the icon's handle is released at once.
+            using (System.Drawing.Icon icon = new System.Drawing.Icon(priterixPath))
+                item.Image = icon.ToBitmap();
             return item;
         }
 
@@ -69,10 +71,12 @@ namespace slinger
         {
             get {
                 // This expects the per-user key and value to exist, since the result is used
-                // directly as a path.
-                string path = (string)Registry.CurrentUser.OpenSubKey(@"Software\Priterix\Slinger")
-                    .GetValue("InstallationPath");
-                return path;
+                // directly as a path. The key is closed after the read.
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Priterix\Slinger"))
+                {
+                    string path = (string)key.GetValue("InstallationPath");
+                    return path;
+                }
             }
         }
     }
