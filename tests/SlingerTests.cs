@@ -226,7 +226,7 @@ namespace Tests
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(settings);
             chooser.SelectedPath = Path.GetTempPath();
             var folder = Control<TextBox>(settings, "CompleteDownloadTextBox");
-            folder.Text = Programs.TempFolder();
+            string typed = folder.Text = Programs.TempFolder();
             var cancel = new Timer { Interval = 500 };
             cancel.Tick += (sender, e) =>
             {
@@ -235,7 +235,6 @@ namespace Tests
                         Buttons(form).Single(button => button.Text == "Cancel").PerformClick();
             };
             cancel.Start();
-            string typed = folder.Text;
             Control<TabControl>(settings, "TabControl").SelectedTab = Control<TabPage>(settings, "ReceivingTab");
             Control<Button>(settings, "ChooseCompleteFolderButton").PerformClick();
             cancel.Stop();
