@@ -72,7 +72,7 @@ namespace MiniXMenusInstaller
 			}
 		}
 		/// <summary>
-		/// ReadSettings and WriteSettings spell out this same file name. Change all three together.
+		/// The file that ReadSettings and WriteSettings keep the window's bounds and DLL path in.
 		/// </summary>
 		private const string c_SettingsFile = "MiniXMenusInstallerSettings.xml";
 		private System.Windows.Forms.Button Button_Install;
@@ -111,8 +111,7 @@ namespace MiniXMenusInstaller
 		}
 		private void InitializeControls()
 		{
-			string text = ".NET 2.0";
-			this.Text = string.Format("{0} - {1}", this.Text, text);
+			this.Text = string.Format("{0} - {1}", this.Text, ".NET 2.0");
 		}
 		private static string DllPath
 		{
@@ -127,18 +126,18 @@ namespace MiniXMenusInstaller
 		}
 		private void Button_Explorer_Click(object sender, System.EventArgs e)
 		{
-			string text = this.TextBox_DLL.Text;
+			string path = this.TextBox_DLL.Text;
 			// If the box is empty, or GetDirectoryName yields nothing (for example, for a root
 			// path), explorer.exe is launched instead.
-			if (text != null && text.Length > 0)
+			if (path != null && path.Length > 0)
 			{
-				text = Path.GetDirectoryName(text);
+				path = Path.GetDirectoryName(path);
 			}
-			if (text == null || text.Length == 0)
+			if (path == null || path.Length == 0)
 			{
-				text = "explorer.exe";
+				path = "explorer.exe";
 			}
-			System.Diagnostics.Process.Start(text);
+			System.Diagnostics.Process.Start(path);
 		}
 		private void Button_Install_Click(object sender, System.EventArgs e)
 		{
@@ -150,34 +149,33 @@ namespace MiniXMenusInstaller
 		}
 		private void Button_Browse_Click(object sender, System.EventArgs e)
 		{
-			string text = this.TextBox_DLL.Text;
-			OpenFileDialog dialog_Open = this.Dialog_Open;
-			bool flag = text != null && text.Length > 0;
-			if (flag)
+			string dllPath = this.TextBox_DLL.Text;
+			bool hasPath = dllPath != null && dllPath.Length > 0;
+			if (hasPath)
 			{
 				// Path methods throw on illegal path characters. In that case the dialog opens
 				// with no preset file name.
 				try
 				{
-					dialog_Open.FileName = Path.GetFileName(text);
-					dialog_Open.InitialDirectory = ((text == null) ? null : Path.GetDirectoryName(text));
+					this.Dialog_Open.FileName = Path.GetFileName(dllPath);
+					this.Dialog_Open.InitialDirectory = ((dllPath == null) ? null : Path.GetDirectoryName(dllPath));
 				}
 				catch (System.Exception)
 				{
-					flag = false;
+					hasPath = false;
 				}
 			}
-			if (!flag)
+			if (!hasPath)
 			{
-				dialog_Open.FileName = null;
+				this.Dialog_Open.FileName = null;
 			}
-			dialog_Open.DefaultExt = ".dll";
-			dialog_Open.Filter = "Class Libraries (*.dll)|*.dll|All files (*.*)|*.*";
-			dialog_Open.FilterIndex = 1;
-			dialog_Open.Title = "Select a custom Explorer menu DLL:";
-			if (dialog_Open.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
+			this.Dialog_Open.DefaultExt = ".dll";
+			this.Dialog_Open.Filter = "Class Libraries (*.dll)|*.dll|All files (*.*)|*.*";
+			this.Dialog_Open.FilterIndex = 1;
+			this.Dialog_Open.Title = "Select a custom Explorer menu DLL:";
+			if (this.Dialog_Open.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
 			{
-				this.TextBox_DLL.Text = dialog_Open.FileName;
+				this.TextBox_DLL.Text = this.Dialog_Open.FileName;
 			}
 		}
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
@@ -201,8 +199,8 @@ namespace MiniXMenusInstaller
 		private void LinkLabel_About_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			string productVersion = System.Windows.Forms.Application.ProductVersion;
-			string text = string.Format("Mini-XMenus Menu Installer\nVersion {0}\n\nCopyright (c) 2006-7 LorveNor LLC    \nAll rights reserved worldwide", productVersion);
-			System.Windows.Forms.MessageBox.Show(text, "About", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+			string message = string.Format("Mini-XMenus Menu Installer\nVersion {0}\n\nCopyright (c) 2006-7 LorveNor LLC    \nAll rights reserved worldwide", productVersion);
+			System.Windows.Forms.MessageBox.Show(message, "About", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
 		}
 		private void OpenExplorer()
 		{
@@ -242,32 +240,30 @@ namespace MiniXMenusInstaller
 		{
 			// The window is shown unless "/?" is given or a command-line install or uninstall
 			// runs.
-			bool flag = true;
+			bool showUI = true;
 			if (args != null)
 			{
-				string[] array = args;
-				for (int i = 0; i < array.Length; i++)
+				foreach (string arg in args)
 				{
-					string text = array[i];
 					// "/i" and "/u" ignore case, but "/?" must match exactly. The last of "/i" or
 					// "/u" wins. Any argument naming an existing file becomes the path, the last
 					// one winning. Other arguments are ignored.
-					if (string.Compare(text, "/i", true) == 0)
+					if (string.Compare(arg, "/i", true) == 0)
 					{
 						Form1.InstallOption = Form1.InstallOptions.Install;
 					}
-					else if (string.Compare(text, "/u", true) == 0)
+					else if (string.Compare(arg, "/u", true) == 0)
 					{
 						Form1.InstallOption = Form1.InstallOptions.Uninstall;
 					}
-					else if (string.Compare(text, "/?") == 0)
+					else if (string.Compare(arg, "/?") == 0)
 					{
 						Form1.ShowHelp();
-						flag = false;
+						showUI = false;
 					}
-					else if (File.Exists(text))
+					else if (File.Exists(arg))
 					{
-						Form1.DllPath = text;
+						Form1.DllPath = arg;
 					}
 				}
 			}
@@ -276,17 +272,17 @@ namespace MiniXMenusInstaller
 			{
 				if (Form1.InstallOption == Form1.InstallOptions.Install)
 				{
-					flag = false;
+					showUI = false;
 					Form1.RegisterAssemblies();
 				}
 				else if (Form1.InstallOption == Form1.InstallOptions.Uninstall)
 				{
 					Form1.UnregisterAssemblies();
-					flag = false;
+					showUI = false;
 				}
 			}
-			Form1.s_ShowUI = flag;
-			if (flag)
+			Form1.s_ShowUI = showUI;
+			if (showUI)
 			{
 				Form1 form = new Form1();
 				// Must run before Application.Run so the restored bounds apply before the window
@@ -298,7 +294,7 @@ namespace MiniXMenusInstaller
 		private static void RegisterAssemblies()
 		{
 			string dllPath = Form1.DllPath;
-			string text = null;
+			string errorMessage = null;
 			try
 			{
 				if (File.Exists(dllPath))
@@ -307,8 +303,8 @@ namespace MiniXMenusInstaller
 					// This changes the process current directory. WriteSettings therefore relies
 					// on the folder captured in ReadSettings, not on the current directory.
 					Directory.SetCurrentDirectory(directoryName);
-					string path = Path.Combine(directoryName, "MiniXMenus.dll");
-					if (File.Exists(path))
+					string xmenusPath = Path.Combine(directoryName, "MiniXMenus.dll");
+					if (File.Exists(xmenusPath))
 					{
 						System.AppDomain appDomain = System.AppDomain.CreateDomain("Registrar");
 						// The domain is unloaded even when the registrar cannot be created or throws,
@@ -321,7 +317,7 @@ namespace MiniXMenusInstaller
 							AssemblyRegistrar assemblyRegistrar = (AssemblyRegistrar)appDomain.CreateInstanceAndUnwrap(fileNameWithoutExtension, "MiniXMenusInstaller.AssemblyRegistrar");
 							// The first argument is MiniXMenus.dll from the same folder, and the
 							// second is the custom DLL.
-							text = assemblyRegistrar.Register(path, dllPath);
+							errorMessage = assemblyRegistrar.Register(xmenusPath, dllPath);
 						}
 						finally
 						{
@@ -330,27 +326,27 @@ namespace MiniXMenusInstaller
 					}
 					else
 					{
-						text = "MiniXMenus.dll must be in the same folder\nas the custom menu DLL.";
+						errorMessage = "MiniXMenus.dll must be in the same folder\nas the custom menu DLL.";
 					}
 				}
 				else
 				{
-					text = "Custom menu DLL does not exist.";
+					errorMessage = "Custom menu DLL does not exist.";
 				}
 			}
 			catch (System.Exception ex)
 			{
-				text = string.Format("{0}\nPath: {1}", ex.Message, dllPath);
+				errorMessage = string.Format("{0}\nPath: {1}", ex.Message, dllPath);
 			}
 			if (Form1.ShowUI)
 			{
 				// A null result means success.
-				if (text == null)
+				if (errorMessage == null)
 				{
 					System.Windows.Forms.MessageBox.Show("Your custom Explorer menu has been installed.     \nOpen Explorer to test your new menu items.", "Explorer Menu Installed", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
 					return;
 				}
-				System.Windows.Forms.MessageBox.Show(text, "Menu Install Failed", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+				System.Windows.Forms.MessageBox.Show(errorMessage, "Menu Install Failed", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 			}
 		}
 		private void ReadSettings()
@@ -363,9 +359,9 @@ namespace MiniXMenusInstaller
 				// Captured before any install changes the current directory, so settings are saved
 				// where they were read.
 				this.m_SettingsFolder = Directory.GetCurrentDirectory();
-				if (File.Exists("MiniXMenusInstallerSettings.xml"))
+				if (File.Exists(Form1.c_SettingsFile))
 				{
-					stream = File.Open("MiniXMenusInstallerSettings.xml", FileMode.Open);
+					stream = File.Open(Form1.c_SettingsFile, FileMode.Open);
 					SoapFormatter soapFormatter = new SoapFormatter();
 					soapFormatter.Binder = new Form1.SettingsBinder();
 					Form1.Settings settings = (Form1.Settings)soapFormatter.Deserialize(stream);
@@ -400,11 +396,10 @@ namespace MiniXMenusInstaller
 			System.IO.Stream stream = null;
 			try
 			{
-				string path = Path.Combine(this.m_SettingsFolder, "MiniXMenusInstallerSettings.xml");
+				string path = Path.Combine(this.m_SettingsFolder, Form1.c_SettingsFile);
 				stream = File.Open(path, FileMode.Create);
 				SoapFormatter soapFormatter = new SoapFormatter();
-				Form1.Settings obj = new Form1.Settings(this.Bounds, Form1.DllPath);
-				soapFormatter.Serialize(stream, obj);
+				soapFormatter.Serialize(stream, new Form1.Settings(this.Bounds, Form1.DllPath));
 			}
 			catch (System.Exception)
 			{
@@ -432,21 +427,21 @@ namespace MiniXMenusInstaller
 				return;
 			}
 			string dllPath = Form1.DllPath;
-			string text = null;
+			string errorMessage = null;
 			try
 			{
 				if (File.Exists(dllPath))
 				{
 					string directoryName = Path.GetDirectoryName(dllPath);
-					string path = Path.Combine(directoryName, "MiniXMenus.dll");
-					if (File.Exists(path))
+					string xmenusPath = Path.Combine(directoryName, "MiniXMenus.dll");
+					if (File.Exists(xmenusPath))
 					{
 						System.AppDomain appDomain = System.AppDomain.CreateDomain("Registrar");
 						try
 						{
 							string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
 							AssemblyRegistrar assemblyRegistrar = (AssemblyRegistrar)appDomain.CreateInstanceAndUnwrap(fileNameWithoutExtension, "MiniXMenusInstaller.AssemblyRegistrar");
-							text = assemblyRegistrar.Unregister(path, dllPath);
+							errorMessage = assemblyRegistrar.Unregister(xmenusPath, dllPath);
 						}
 						finally
 						{
@@ -455,20 +450,20 @@ namespace MiniXMenusInstaller
 					}
 					else
 					{
-						text = "MiniXMenus.dll must be in the same folder\nas the custom menu DLL.";
+						errorMessage = "MiniXMenus.dll must be in the same folder\nas the custom menu DLL.";
 					}
 				}
 				else
 				{
-					text = "Custom menu DLL does not exist.";
+					errorMessage = "Custom menu DLL does not exist.";
 				}
 			}
 			catch (System.Exception ex)
 			{
-				text = string.Format("{0}\nPath: {1}", ex.Message, dllPath);
+				errorMessage = string.Format("{0}\nPath: {1}", ex.Message, dllPath);
 			}
 			// Explorer is restarted only after unregistration reports success.
-			if (text == null)
+			if (errorMessage == null)
 			{
 				Form1.RestartExplorer();
 				if (Form1.ShowUI)
@@ -479,7 +474,7 @@ namespace MiniXMenusInstaller
 			}
 			else if (Form1.ShowUI)
 			{
-				System.Windows.Forms.MessageBox.Show(text, "Menu Uninstall Failed", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+				System.Windows.Forms.MessageBox.Show(errorMessage, "Menu Uninstall Failed", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 			}
 		}
 		private void InitializeComponent()
