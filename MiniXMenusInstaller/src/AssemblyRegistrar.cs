@@ -10,16 +10,15 @@ namespace MiniXMenusInstaller
 	/// </summary>
 	public class AssemblyRegistrar : MarshalByRefObject
 	{
-		public string Register(string dllPath, string explorerDllPath)
+		public string Register(string xmenusPath, string dllPath)
 		{
 			string result = null;
 			try
 			{
-				Assembly assembly = ModLoad.Assembly(dllPath);
-				string filename = explorerDllPath;
-				result = ModLoad.RegisterShellMenuAssembly(assembly, filename);
-				String name = assembly.GetName().ToString();
-				string folder = Path.GetDirectoryName(dllPath);
+				Assembly xmenusAssembly = ModLoad.Assembly(xmenusPath);
+				result = ModLoad.RegisterShellMenuAssembly(xmenusAssembly, dllPath);
+				String name = xmenusAssembly.GetName().ToString();
+				string folder = Path.GetDirectoryName(xmenusPath);
 				ModLoad.RestartExplorer(name, folder);
 			}
 			catch (System.Exception ex)
@@ -30,14 +29,13 @@ namespace MiniXMenusInstaller
 			}
 			return result;
 		}
-		public string Unregister(string dllPath, string explorerDllPath)
+		public string Unregister(string xmenusPath, string dllPath)
 		{
 			string result = null;
 			try
 			{
-				Assembly assembly = ModLoad.Assembly(dllPath);
-				string filename = explorerDllPath;
-				result = ModLoad.UnregisterShellMenuAssembly(assembly, filename);
+				Assembly xmenusAssembly = ModLoad.Assembly(xmenusPath);
+				result = ModLoad.UnregisterShellMenuAssembly(xmenusAssembly, dllPath);
 			}
 			catch (System.Exception ex)
 			{
