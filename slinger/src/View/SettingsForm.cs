@@ -179,7 +179,7 @@ namespace slinger.View
             this.ShowAppMinimizedBalloonCheckBox.TabIndex = 4;
             this.ShowAppMinimizedBalloonCheckBox.Text = "Show notification bubble when minimized";
             this.ShowAppMinimizedBalloonCheckBox.UseVisualStyleBackColor = true;
-            this.ShowAppMinimizedBalloonCheckBox.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.ShowAppMinimizedBalloonCheckBox.CheckedChanged += new System.EventHandler(this.ShowAppMinimizedBalloonCheckBox_CheckedChanged);
             // 
             // ShareRatioTextBox
             // 
@@ -385,7 +385,7 @@ namespace slinger.View
 
         
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void ShowAppMinimizedBalloonCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             isChanged = true;
             UpdateSettings();
