@@ -74,8 +74,7 @@ namespace slinger
                 // directly as a path. The key is closed after the read.
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Priterix\Slinger"))
                 {
-                    string path = (string)key.GetValue("InstallationPath");
-                    return path;
+                    return (string)key.GetValue("InstallationPath");
                 }
             }
         }

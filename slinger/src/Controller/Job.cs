@@ -915,7 +915,7 @@ namespace slinger.Controller
             try {
                 System.IO.File.Delete(filename);
             } catch (Exception exception) {
-                Debug.WriteLine(string.Format("Jobs: Save(): {0}: {1}",
+                Debug.WriteLine(string.Format("Jobs: Delete(): {0}: {1}",
                                                Path.GetFileName(filename),
                                                exception.Message));
             }
