@@ -1,7 +1,8 @@
 // Stand-in for the Mini-XMenus shell-menu library (MiniXMenus.dll), which can't be had here.
-// It holds only the members that the context menu (001) and the installer (003) call, and keeps
-// its menu mappings in the registry as the real library does, plus Click, the one host-side call
-// with which the Explorer stand-in (stubs/Explorer) clicks an item on the selected paths.
+// It holds only the members that the context menu (SlingerExplorerMenu) and the installer
+// (MiniXMenusInstaller) call, and keeps its menu mappings in the registry as the real library
+// does, plus Click, the one host-side call with which the Explorer stand-in (stubs/Explorer)
+// clicks an item on the selected paths.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
